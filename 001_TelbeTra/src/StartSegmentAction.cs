@@ -1,0 +1,11 @@
+namespace TelbeTra
+{
+	/// <summary>
+	/// Byte-backed; keep existing members in place so stored settings keep their meaning.
+	/// </summary>
+	public enum StartSegmentAction : byte
+	{
+		Ask,
+		ServerDecide
+	}
+}
