@@ -12,6 +12,9 @@ namespace TelbeTra
 		/// </summary>
 		public App()
 		{
+			// Shared by the pages that show a spinner while a request runs.
+			Resources = new ResourceDictionary { { "LoadingIndicator", new ActivityIndicator { IsRunning = true } } };
+
 			Migration.Register(new Migration_v1());
 			Migration.Register(new Migration_v2());
 			Migration.Update();

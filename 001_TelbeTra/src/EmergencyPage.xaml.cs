@@ -4,10 +4,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Text.RegularExpressions;
 using System.Linq;
-using SQLite = SQLite.SQLiteConnection;
 
 namespace TelbeTra
 {
+	using SQLite = global::SQLite.SQLiteConnection;
 	public class EmergencyPage : TabbedPage
 	{
 		private WebView MaydayBrowser;

@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using TelbeTra.Model;
 using Xamarin.Forms;
-using SQLite = SQLite.SQLiteConnection;
 
 
 namespace TelbeTra
 {
+	using SQLite = global::SQLite.SQLiteConnection;
 	public class Layout : MasterDetailPage
     {
 

@@ -643,6 +643,29 @@ namespace TelbeTra
             }
         }
 
+        private void InitializeComponent()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(MainPage));
+            EngineImage = this.FindByName<Image>("EngineImage");
+            EngineIcoImage = this.FindByName<Image>("EngineIcoImage");
+            EngineText = this.FindByName<Label>("EngineText");
+            EngineDesc = this.FindByName<Label>("EngineDesc");
+            LoggerImage = this.FindByName<Image>("LoggerImage");
+            LoggerIcoImage = this.FindByName<Image>("LoggerIcoImage");
+            LoggerText = this.FindByName<Label>("LoggerText");
+            LoggerDesc = this.FindByName<Label>("LoggerDesc");
+            MainContentWrapper = this.FindByName<StackLayout>("MainContentWrapper");
+            SummaryView = this.FindByName<Grid>("SummaryView");
+            LogStartTitle = this.FindByName<Label>("LogStartTitle");
+            GraphView = this.FindByName<Grid>("GraphView");
+            OverallFrame = this.FindByName<Frame>("OverallFrame");
+            RecentFrame = this.FindByName<Frame>("RecentFrame");
+            MiniMapView = this.FindByName<Grid>("MiniMapView");
+            OverallMapWrapper = this.FindByName<Frame>("OverallMapWrapper");
+            TouchExpandText = this.FindByName<Label>("TouchExpandText");
+            EventListView = this.FindByName<ListView>("EventListView");
+        }
+
         public void InitView()
         {
             UpdateImage();
@@ -1561,7 +1584,7 @@ namespace TelbeTra
                         }
                     }
 
-                    if (!hasCloseSegmentEvt && Settings.StartSegment == StartSegmentAction.UserInput)
+                    if (!hasCloseSegmentEvt && Settings.StartSegment == StartSegmentAction.Ask)
                     {
                         var task = DisplayAlert("Start New Logbook Segment",
                                       "Do you want to start a new logbook segment? (If there is a currently open segment, it will be closed)",
@@ -1630,7 +1653,7 @@ namespace TelbeTra
 
                 // A log-off event is always added. Whether the segment is also closed depends on
                 // Settings.StopSegment: ask the user, always close, or leave it open.
-                if (Settings.StopSegment == StopSegmentAction.UserInput)
+                if (Settings.StopSegment == StopSegmentAction.Ask)
                 {
                     var task = DisplayAlert("Close Segment",
                                   "Do you want to close current logbook segment?",
@@ -1838,7 +1861,7 @@ namespace TelbeTra
             {
                 if (Map.IsLoggerOn)
                 {
-                    Map.AddPolylines(PreviousLocation, location);
+                    Map.AddPolylines(new[] { PreviousLocation, location });
                 }
                 PreviousLocation = location;
                 Map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(location.Latitude, location.Longitude), Distance.FromKilometers(0.5)));

@@ -8,6 +8,7 @@ using Android.Media;
 using Android.Runtime;
 using Xamarin.Forms;
 using SQLite;
+using Activity = Android.App.Activity;
 
 namespace TelbeTra.Droid
 {

@@ -1,0 +1,7 @@
+namespace TelbeTra
+{
+	public static class EngineState
+	{
+		public static bool IsEngineOn { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelbeTra
+{
+	public static class LoggerState
+	{
+		public static bool IsLoggerOn { get; set; }
+	}
+}

@@ -1,0 +1,110 @@
+// Stand-in for Syncfusion's SfChart for Xamarin.Forms: the chart view with its title, its axes and
+// its series; a series takes its points from a bindable ItemsSource.
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using Xamarin.Forms;
+
+namespace Syncfusion.SfChart.XForms
+{
+	public class SfChart : View
+	{
+		ChartSeriesCollection _series;
+
+		public SfChart()
+		{
+			Series = new ChartSeriesCollection();
+		}
+
+		public ChartTitle Title { get; set; } = new ChartTitle();
+		public ChartAxis PrimaryAxis { get; set; }
+		public ChartAxis SecondaryAxis { get; set; }
+
+		/// <summary>A series without its own BindingContext takes the chart's.</summary>
+		public ChartSeriesCollection Series
+		{
+			get { return _series; }
+			set
+			{
+				if (_series != null)
+					_series.CollectionChanged -= OnSeriesChanged;
+				_series = value ?? new ChartSeriesCollection();
+				_series.CollectionChanged += OnSeriesChanged;
+				foreach (var series in _series)
+					SetInheritedBindingContext(series, BindingContext);
+			}
+		}
+
+		void OnSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.NewItems != null)
+				foreach (ChartSeries series in e.NewItems)
+					SetInheritedBindingContext(series, BindingContext);
+		}
+
+		protected override void OnBindingContextChanged()
+		{
+			base.OnBindingContextChanged();
+			foreach (var series in _series)
+				SetInheritedBindingContext(series, BindingContext);
+		}
+	}
+
+	public class ChartSeriesCollection : ObservableCollection<ChartSeries>
+	{
+	}
+
+	public class ChartTitle
+	{
+		public string Text { get; set; }
+		public Font Font { get; set; } = Font.Default;
+	}
+
+	public enum AxisElementPosition
+	{
+		Inside,
+		Outside
+	}
+
+	public abstract class ChartAxis
+	{
+		public bool IsVisible { get; set; } = true;
+		public AxisElementPosition TickPosition { get; set; } = AxisElementPosition.Outside;
+		public ChartAxisLabelStyle LabelStyle { get; set; } = new ChartAxisLabelStyle();
+	}
+
+	public class ChartAxisLabelStyle
+	{
+		public Font Font { get; set; } = Font.Default;
+		public AxisElementPosition LabelsPosition { get; set; } = AxisElementPosition.Outside;
+		public Thickness Margin { get; set; }
+	}
+
+	public class CategoryAxis : ChartAxis
+	{
+	}
+
+	/// <summary>A null Minimum or Maximum means the range follows the data.</summary>
+	public class NumericalAxis : ChartAxis
+	{
+		public double? Minimum { get; set; }
+		public double? Maximum { get; set; }
+	}
+
+	public abstract class ChartSeries : BindableObject
+	{
+		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ChartSeries), null);
+
+		public IEnumerable ItemsSource
+		{
+			get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+			set { SetValue(ItemsSourceProperty, value); }
+		}
+	}
+
+	public class FastLineSeries : ChartSeries
+	{
+		public Color Color { get; set; } = Color.Default;
+		public double StrokeWidth { get; set; } = 2;
+	}
+}

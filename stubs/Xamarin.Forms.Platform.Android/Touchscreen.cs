@@ -1,0 +1,175 @@
+// Stand-in for the phone's touchscreen over Xamarin.Forms' Android platform: the user's side.
+// It reads what the shown page holds and taps, types and picks on it. Call it on the main thread.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public static class Touchscreen
+	{
+		static Page Root => Application.Current?.MainPage;
+
+		/// <summary>The page on top of the screen: the open menu, else the detail's current page.</summary>
+		public static Page VisiblePage
+		{
+			get
+			{
+				var page = Root;
+				while (true)
+				{
+					if (page is MasterDetailPage master)
+						page = master.IsPresented ? master.Master : master.Detail;
+					else if (page is IPageContainer<Page> container && container.CurrentPage != null)
+						page = container.CurrentPage;
+					else
+						return page;
+				}
+			}
+		}
+
+		public static IEnumerable<ToolbarItem> ToolbarItems
+		{
+			get
+			{
+				for (Element page = VisiblePage; page != null; page = page.Parent)
+					if (page is Page p)
+						foreach (var item in p.ToolbarItems)
+							yield return item;
+			}
+		}
+
+		/// <summary>The visible elements of the shown page, parents first.</summary>
+		public static IEnumerable<Element> Views => Visible(VisiblePage);
+
+		static IEnumerable<Element> Visible(Element element)
+		{
+			if (element == null || element is VisualElement v && !v.IsVisible)
+				yield break;
+			yield return element;
+			foreach (var child in ((IElementController)element).LogicalChildren)
+				foreach (var e in Visible(child))
+					yield return e;
+		}
+
+		public static T Find<T>(string nameOrText) where T : Element
+		{
+			return Views.OfType<T>().FirstOrDefault(e => Matches(e, nameOrText));
+		}
+
+		static bool Matches(Element e, string key)
+		{
+			return e.StyleId == key || Text(e) == key || (e as Entry)?.Placeholder == key || (e as Picker)?.Title == key
+				|| e.GetType().Name == key;
+		}
+
+		static string Text(Element e)
+		{
+			return (e as Label)?.Text ?? (e as Button)?.Text ?? (e as Entry)?.Text;
+		}
+
+		/// <summary>Taps a toolbar item, a button, a view with a tap gesture, or a list row, by its text or name.</summary>
+		public static void Tap(string nameOrText)
+		{
+			var item = ToolbarItems.FirstOrDefault(t => t.Text == nameOrText);
+			if (item != null)
+			{
+				((IMenuItemController)item).Activate();
+				return;
+			}
+			var view = Find<Element>(nameOrText);
+			if (view is Button button)
+			{
+				if (button.IsEnabled)
+					((IButtonController)button).SendClicked();
+				return;
+			}
+			if (view is View && Tap((View)view))
+				return;
+			foreach (var list in Views.OfType<ListView>())
+			{
+				var items = (list.ItemsSource ?? new object[0]).Cast<object>().ToList();
+				var index = items.FindIndex(i => i.GetType().GetProperties().Any(p => p.PropertyType == typeof(string) && (string)p.GetValue(i) == nameOrText));
+				if (index >= 0)
+				{
+					list.NotifyRowTapped(index, null);
+					return;
+				}
+			}
+			throw new ArgumentException("Nothing to tap named '" + nameOrText + "' on " + VisiblePage?.Title);
+		}
+
+		/// <summary>A tap lands on the top-most view with a tap gesture: an overlay laid over it, or itself or a parent.</summary>
+		static bool Tap(View view)
+		{
+			if (view.Parent is Grid grid)
+			{
+				var overlay = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => Grid.GetRow(c) == Grid.GetRow(view)
+					&& Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+				if (overlay != null)
+					view = overlay;
+			}
+			for (Element e = view; e is View v; e = e.Parent)
+			{
+				var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+				if (tap != null)
+				{
+					tap.SendTapped(v);
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public static void Type(string nameOrPlaceholder, string text)
+		{
+			var entry = Find<Entry>(nameOrPlaceholder) ?? throw new ArgumentException("No entry '" + nameOrPlaceholder + "'");
+			entry.Text = text;
+		}
+
+		public static void Pick(string nameOrTitle, string choice)
+		{
+			var picker = Find<Picker>(nameOrTitle) ?? throw new ArgumentException("No picker '" + nameOrTitle + "'");
+			if (!picker.IsEnabled)
+				return;
+			picker.SelectedIndex = picker.Items.IndexOf(choice);
+		}
+
+		/// <summary>The back key: the page may consume it, else the navigation stack pops.</summary>
+		public static void Back()
+		{
+			var page = VisiblePage;
+			if (!page.SendBackButtonPressed() && page.Navigation.NavigationStack.Count > 1)
+				page.Navigation.PopAsync();
+		}
+
+		public static void OpenMenu()
+		{
+			((MasterDetailPage)Root).IsPresented = true;
+		}
+
+		/// <summary>What the shown page holds, one line each: texts, buttons, entries, pickers, list rows.</summary>
+		public static IEnumerable<string> Describe()
+		{
+			yield return "[page] " + VisiblePage?.Title + "  toolbar: " + string.Join(" ", ToolbarItems.Select(t => "[" + t.Text + "]"));
+			foreach (var e in Views)
+			{
+				if (e is Button b)
+					yield return "  [" + b.Text + "]" + (b.IsEnabled ? "" : " (disabled)");
+				else if (e is Label l && !string.IsNullOrEmpty(l.Text))
+					yield return "  " + l.Text;
+				else if (e is Entry en)
+					yield return "  <" + en.Placeholder + "> " + en.Text;
+				else if (e is Picker p)
+					yield return "  {" + p.Title + "} " + (p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "") + " of " + string.Join(", ", p.Items);
+				else if (e is WebView w)
+					yield return "  (web) " + ((w.Source as UrlWebViewSource)?.Url ?? (w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html");
+				else if (e is ListView list)
+					foreach (var row in (list.ItemsSource ?? new object[0]).Cast<object>())
+						yield return "  - " + string.Join(" | ", row.GetType().GetProperties().Where(pr => pr.PropertyType == typeof(string))
+							.Select(pr => pr.GetValue(row) as string).Where(s => !string.IsNullOrEmpty(s)));
+			}
+		}
+	}
+}
