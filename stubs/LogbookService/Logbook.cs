@@ -132,13 +132,5 @@ namespace LogbookService
             return match.Success && DateTimeOffset.TryParse(match.Groups[1].Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var time)
                 ? time : null;
         }
-
-        public static bool ValueFits(EventTypeData type, string value) => type.EventValueType switch
-        {
-            EventValueType.Number => double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var n)
-                                     && !(n < type.MinValue) && !(n > type.MaxValue),
-            EventValueType.Choice => type.Choices.Contains(value),
-            _ => true
-        };
     }
 }

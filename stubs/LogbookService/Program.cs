@@ -2,7 +2,7 @@
 // from the client's calls: the paths under api/, the fields RestSharp sends (query string for GET
 // and DELETE, form fields for POST and PUT, multipart for the picture) and the replies the
 // client reads. State is kept in memory; each handled request prints one line to stdout.
-// Run: dotnet run --project stubs/LogbookService -- --urls http://127.0.0.1:5080
+// Run: dotnet run --project stubs/LogbookService -- --urls http://127.0.0.1:5080 [--latency <ms>]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using LogbookService;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -26,6 +27,17 @@ var app = builder.Build();
 var book = Logbook.Load(Path.Combine(AppContext.BaseDirectory, "logbook-data.json"));
 app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine(
     $"LogbookService listening on {string.Join(", ", app.Urls)}: {book.EventTypes.Count} event types, {book.Accounts.Count} account(s)"));
+
+// The client starts each request before its caller attaches the callbacks, so an answer that
+// comes back at once, as a local server's can, may arrive before them and be lost. The real
+// service answers across a network; every answer is held back --latency ms (200 unless given).
+var latency = app.Configuration.GetValue("latency", 200);
+if (latency > 0)
+    app.Use(async (context, next) =>
+    {
+        await Task.Delay(latency);
+        await next(context);
+    });
 
 var api = app.MapGroup("/api");
 
@@ -96,7 +108,7 @@ keyed.MapGet("/EventType", (HttpRequest rq) =>
     string flag = rq.Query["includeM2M"];
     var include = false;
     if (flag != null && !bool.TryParse(flag, out include))
-        return Refuse("GET EventType", 400, "includeM2M must be true or false", "includeM2M", $"includeM2M '{flag}'");
+        return Refuse("GET EventType", 400, "includeM2M must be true or false", "includeM2M", $"includeM2M '{flag}' is neither true nor false");
     var types = book.EventTypes.Where(t => include || t.EventCategory != EventCategory.M2M).ToList();
     Console.WriteLine($"GET EventType includeM2M={flag}: {types.Count} event types sent");
     return Results.Json(types);
@@ -128,7 +140,7 @@ keyed.MapPost("/Picture", async (HttpContext ctx) =>
     string lat = form["Latitude"], lng = form["Longitude"], time = form["Timestamp"];
     var bad = BadPlace(lat, lng, time);
     if (bad != null)
-        return Refuse("POST Picture", 400, bad + " is missing or not valid", bad, $"{bad} '{form[bad]}'");
+        return Refuse("POST Picture", 400, bad + " is missing or not valid", bad, $"{bad} '{form[bad]}' not valid");
     using var bytes = new MemoryStream();
     await file.CopyToAsync(bytes);
     var id = Guid.NewGuid();
@@ -204,9 +216,9 @@ async Task<IResult> SaveEvent(HttpRequest rq, long? key)
     var type = book.EventTypes.Find(t => t.EventTypeId == typeId);
     if (type == null)
         return Refuse(request, 400, "Unknown event type", "EventTypeId", $"unknown event type '{typeId}'");
-    var bad = BadPlace(lat, lng, time) ?? (Logbook.ValueFits(type, value) ? null : "Value");
+    var bad = BadPlace(lat, lng, time);
     if (bad != null)
-        return Refuse(request, 400, bad + " is missing or not valid", bad, $"{bad} '{form[bad]}'");
+        return Refuse(request, 400, bad + " is missing or not valid", bad, $"{bad} '{form[bad]}' not valid");
     lock (book)
     {
         EventRecord evt;

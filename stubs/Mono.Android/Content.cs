@@ -17,6 +17,7 @@ namespace Android.Content
 		public const string ConnectivityService = "connectivity";
 
 		public Res.AssetManager Assets { get; } = new Res.AssetManager();
+		public Java.IO.File FilesDir => new Java.IO.File(Emulator.DataDir);
 		public ContentResolver ContentResolver { get; } = new ContentResolver();
 
 		public Java.Lang.Object GetSystemService(string name)

@@ -17,7 +17,7 @@ namespace Android
 		static BlockingCollection<Action> _queue;
 		static Thread _mainThread;
 
-		/// <summary>The app's own data folder; the personal folder of .NET points at it.</summary>
+		/// <summary>The app's own data folder: its files folder, and its pictures.</summary>
 		public static string DataDir { get; private set; }
 		public static string AssetsDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
 		public static string AndroidId { get; private set; }
@@ -37,8 +37,6 @@ namespace Android
 		{
 			DataDir = Path.GetFullPath(dataDir);
 			Directory.CreateDirectory(DataDir);
-			// On Android the personal folder is the app's files folder.
-			Environment.SetEnvironmentVariable("HOME", DataDir);
 			var idFile = Path.Combine(DataDir, ".android_id");
 			if (!File.Exists(idFile))
 				File.WriteAllText(idFile, Guid.NewGuid().ToString("N").Substring(0, 16));

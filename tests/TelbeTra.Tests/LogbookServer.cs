@@ -13,8 +13,7 @@ namespace TelbeTra.Tests
 {
     /// <summary>
     /// Runs the stand-in logbook service (stubs/LogbookService, built by the test project's
-    /// reference) in its own process on a free port, points the client at it through the ApiHost
-    /// environment variable, and collects the lines it prints.
+    /// reference) in its own process on a free port and collects the lines it prints.
     /// </summary>
     public class LogbookServer : IDisposable
     {
@@ -39,7 +38,6 @@ namespace TelbeTra.Tests
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             WaitUntilAnswering();
-            Environment.SetEnvironmentVariable("ApiHost", BaseUrl);
         }
 
         public string[] Lines

@@ -22,6 +22,7 @@ namespace TelbeTra.Tests
         public WebServiceClientTests(LogbookServer server)
         {
             this.server = server;
+            Environment.SetEnvironmentVariable("ApiHost", server.BaseUrl);
         }
 
         [Fact]

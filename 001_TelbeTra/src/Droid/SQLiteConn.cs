@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using SQLite;
 using Xamarin.Forms;
@@ -8,7 +7,7 @@ using Xamarin.Forms;
 namespace TelbeTra.Droid
 {
 	/// <summary>
-	/// One connection to the app's database in its personal folder, shared by the app and the
+	/// One connection to the app's database in its files folder, shared by the app and the
 	/// location service.
 	/// </summary>
 	public class SQLiteConn : ISQLiteConn
@@ -22,7 +21,7 @@ namespace TelbeTra.Droid
 			{
 				if (_connection == null)
 				{
-					var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+					var folder = global::Android.App.Application.Context.FilesDir.AbsolutePath;
 					_connection = new SQLiteConnection(Path.Combine(folder, "TelbeTra.db3"));
 				}
 				return _connection;
