@@ -53,7 +53,7 @@ namespace TelbeTra.Example
 				case "type": Touchscreen.Type(parts[0], parts.Length > 1 ? parts[1] : ""); break;
 				case "pick": Touchscreen.Pick(parts[0], parts[1]); break;
 				case "answer":
-					var dialog = Emulator.Screen.Dialogs.FirstOrDefault() ?? throw new InvalidOperationException("No dialog");
+					var dialog = Emulator.Screen.Dialogs.LastOrDefault(d => d.Buttons.Contains(parts[0])) ?? throw new InvalidOperationException("No dialog with " + parts[0]);
 					dialog.Answer(parts[0], parts.Length > 1 ? parts[1] : null);
 					break;
 				case "back": Touchscreen.Back(); break;

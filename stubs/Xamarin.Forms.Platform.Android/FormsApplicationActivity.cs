@@ -75,6 +75,8 @@ namespace Xamarin.Forms.Platform.Android
 			PrintScreen();
 			foreach (var page in appearing)
 			{
+				// A page's alerts wait until the platform shows it.
+				page.IsPlatformEnabled = true;
 				CreateRenderers(page);
 				page.SendAppearing();
 			}
@@ -86,8 +88,9 @@ namespace Xamarin.Forms.Platform.Android
 				yield break;
 			yield return page;
 			IEnumerable<Page> children = Enumerable.Empty<Page>();
+			// The detail stays shown under the open menu, as on Android.
 			if (page is MasterDetailPage master)
-				children = master.IsPresented ? Shown(master.Master) : Shown(master.Detail);
+				children = Shown(master.Detail).Concat(master.IsPresented ? Shown(master.Master) : Enumerable.Empty<Page>());
 			else if (page is IPageContainer<Page> container)
 				children = Shown(container.CurrentPage);
 			foreach (var child in children)

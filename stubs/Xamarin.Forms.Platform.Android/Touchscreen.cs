@@ -97,25 +97,38 @@ namespace Xamarin.Forms.Platform.Android
 					return;
 				}
 			}
+			foreach (var table in Views.OfType<TableView>())
+			{
+				var cell = table.Root.SelectMany(section => section).FirstOrDefault(c => CellTexts(c).Contains(nameOrText));
+				if (cell != null)
+				{
+					table.Model.RowSelected(cell);
+					return;
+				}
+			}
 			throw new ArgumentException("Nothing to tap named '" + nameOrText + "' on " + VisiblePage?.Title);
 		}
 
-		/// <summary>A tap lands on the top-most view with a tap gesture: an overlay laid over it, or itself or a parent.</summary>
+		static IEnumerable<string> CellTexts(Cell cell)
+		{
+			if (cell is TextCell text)
+				return new[] { text.Text, text.Detail };
+			return Visible((cell as ViewCell)?.View).OfType<Label>().Select(l => l.Text);
+		}
+
+		/// <summary>A tap lands on the top-most view with a tap gesture: an overlay laid over the view
+		/// or one of its parents in a grid cell, else the view itself or a parent.</summary>
 		static bool Tap(View view)
 		{
-			if (view.Parent is Grid grid)
-			{
-				var overlay = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => Grid.GetRow(c) == Grid.GetRow(view)
-					&& Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-				if (overlay != null)
-					view = overlay;
-			}
 			for (Element e = view; e is View v; e = e.Parent)
 			{
-				var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+				var overlay = (v.Parent as Grid)?.Children.SkipWhile(c => c != v).Skip(1).LastOrDefault(c => Grid.GetRow(c) == Grid.GetRow(v)
+					&& Grid.GetColumn(c) == Grid.GetColumn(v) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+				var target = overlay ?? v;
+				var tap = target.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 				if (tap != null)
 				{
-					tap.SendTapped(v);
+					tap.SendTapped(target);
 					return true;
 				}
 			}
@@ -165,6 +178,13 @@ namespace Xamarin.Forms.Platform.Android
 					yield return "  {" + p.Title + "} " + (p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "") + " of " + string.Join(", ", p.Items);
 				else if (e is WebView w)
 					yield return "  (web) " + ((w.Source as UrlWebViewSource)?.Url ?? (w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html");
+				else if (e is TableView table)
+					foreach (var section in table.Root)
+					{
+						yield return "  " + section.Title;
+						foreach (var cell in section)
+							yield return "  - " + string.Join(" | ", CellTexts(cell).Where(t => !string.IsNullOrEmpty(t)));
+					}
 				else if (e is ListView list)
 					foreach (var row in (list.ItemsSource ?? new object[0]).Cast<object>())
 						yield return "  - " + string.Join(" | ", row.GetType().GetProperties().Where(pr => pr.PropertyType == typeof(string))
