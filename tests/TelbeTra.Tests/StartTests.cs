@@ -9,15 +9,27 @@ namespace TelbeTra.Tests
     public class StartTests
     {
         [Fact]
-        public void AFreshPhoneMigratesTheDatabaseAndShowsTheLoginPage()
+        public void AFreshPhoneMigratesTheDatabaseOnceAndShowsTheLoginPage()
         {
-            if (!Phone.Start())
+            if (!Phone.Start(restarts: 1))
                 return;
             Phone.WaitForPage("Login");
             var system = Phone.Rows<SystemModel>().Single();
             Assert.Equal(2, system.CurrentVersion);
-            Assert.Equal(40, system.MaxSpeedKts);
             Assert.False(system.IsActivated);
+            if (Phone.Phase == 0)
+            {
+                Assert.Equal(40, system.MaxSpeedKts);
+                system.MaxSpeedKts = 30;
+                Phone.Do(() =>
+                {
+                    DbUtil.GetDb().Update(system);
+                    DbUtil.GetDb().Commit();
+                });
+                return;
+            }
+            // The second start runs the migrations again and changes nothing.
+            Assert.Equal(30, system.MaxSpeedKts);
         }
 
         [Fact]
