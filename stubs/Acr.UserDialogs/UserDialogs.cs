@@ -18,7 +18,7 @@ namespace Acr.UserDialogs
 	{
 		static IUserDialogs _instance;
 
-		/// <summary>Throws until Init has been called (or an instance set).</summary>
+		/// <summary>Throws until Init has been called.</summary>
 		public static IUserDialogs Instance
 		{
 			get
@@ -27,7 +27,6 @@ namespace Acr.UserDialogs
 					throw new InvalidOperationException("Call UserDialogs.Init(activity) from the first activity before using UserDialogs.Instance");
 				return _instance;
 			}
-			set { _instance = value; }
 		}
 
 		public static void Init(Android.App.Activity activity)

@@ -2,56 +2,16 @@
 // its series; a series takes its points from a bindable ItemsSource.
 using System.Collections;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using Xamarin.Forms;
 
 namespace Syncfusion.SfChart.XForms
 {
 	public class SfChart : View
 	{
-		ChartSeriesCollection _series;
-
-		public SfChart()
-		{
-			Series = new ChartSeriesCollection();
-		}
-
 		public ChartTitle Title { get; set; } = new ChartTitle();
 		public ChartAxis PrimaryAxis { get; set; }
 		public ChartAxis SecondaryAxis { get; set; }
-
-		/// <summary>A series without its own BindingContext takes the chart's.</summary>
-		public ChartSeriesCollection Series
-		{
-			get { return _series; }
-			set
-			{
-				if (_series != null)
-					_series.CollectionChanged -= OnSeriesChanged;
-				_series = value ?? new ChartSeriesCollection();
-				_series.CollectionChanged += OnSeriesChanged;
-				foreach (var series in _series)
-					SetInheritedBindingContext(series, BindingContext);
-			}
-		}
-
-		void OnSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
-		{
-			if (e.NewItems != null)
-				foreach (ChartSeries series in e.NewItems)
-					SetInheritedBindingContext(series, BindingContext);
-		}
-
-		protected override void OnBindingContextChanged()
-		{
-			base.OnBindingContextChanged();
-			foreach (var series in _series)
-				SetInheritedBindingContext(series, BindingContext);
-		}
-	}
-
-	public class ChartSeriesCollection : ObservableCollection<ChartSeries>
-	{
+		public ObservableCollection<ChartSeries> Series { get; } = new ObservableCollection<ChartSeries>();
 	}
 
 	public class ChartTitle

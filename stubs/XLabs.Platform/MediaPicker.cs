@@ -30,11 +30,6 @@ namespace XLabs.Platform.Services.Media
 		}
 
 		public string Path { get; }
-
-		public Stream GetStream()
-		{
-			return File.OpenRead(Path);
-		}
 	}
 
 	/// <summary>A cancelled pick cancels the task (TaskCanceledException).</summary>
