@@ -8,64 +8,23 @@ using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
+using TelbeTra.WebService;
 
 namespace LogbookService
 {
-    // Same numbers as the client's enums, which it reads with Newtonsoft.
-    public enum EventValueType : byte { None, Number, Text, Choice }
-
-    public enum EventCategory : byte { Unspecified, General, Environmental, Emergency, M2M }
-
-    public class EventTypeData
-    {
-        public string EventTypeId { get; set; }
-        public List<string> Folders { get; set; } = new List<string>();
-        public EventValueType EventValueType { get; set; }
-        public EventCategory EventCategory { get; set; }
-        public string EventName { get; set; }
-        public string UnitSymbol { get; set; }
-        public double? MinValue { get; set; }
-        public double? MaxValue { get; set; }
-        public List<string> Choices { get; set; } = new List<string>();
-        public int SortOrder { get; set; }
-    }
-
-    public class Yacht
-    {
-        public string YachtName { get; set; }
-        public string Description { get; set; }
-        public string HomeLocationName { get; set; }
-        public double? HomeLocationLatitude { get; set; }
-        public double? HomeLocationLongitude { get; set; }
-        public string CallSign { get; set; }
-        public string Mmsi { get; set; }
-        public string Brand { get; set; }
-        public string ModelName { get; set; }
-        public string BoatType { get; set; }
-        public string HullType { get; set; }
-        public string EngineBrand { get; set; }
-        public double? Length { get; set; }
-    }
-
     public class Account
     {
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string Email { get; set; }
         public string Password { get; set; }
-        public Yacht Yacht { get; set; } = new Yacht();
+        public YachtPropertiesGetResponseModel Yacht { get; set; } = new YachtPropertiesGetResponseModel();
     }
 
-    public class EventRecord
+    public class EventRecord : EventResponseModel
     {
         [JsonIgnore]
         public string Owner { get; set; }
-        public long EventKey { get; set; }
-        public string EventTypeId { get; set; }
-        public string Latitude { get; set; }
-        public string Longitude { get; set; }
-        public string Timestamp { get; set; }
-        public string Value { get; set; }
     }
 
     public record PictureRecord(string Owner, byte[] Bytes, string Latitude, string Longitude, string Timestamp);
@@ -77,7 +36,7 @@ namespace LogbookService
     /// </summary>
     public class Logbook
     {
-        public List<EventTypeData> EventTypes { get; set; } = new List<EventTypeData>();
+        public List<EventTypeGetResponseModel> EventTypes { get; set; } = new List<EventTypeGetResponseModel>();
         public List<Account> Accounts { get; set; } = new List<Account>();
 
         [JsonIgnore]
@@ -95,7 +54,9 @@ namespace LogbookService
         {
             var options = new JsonSerializerOptions { ReadCommentHandling = JsonCommentHandling.Skip };
             options.Converters.Add(new JsonStringEnumConverter());
-            return JsonSerializer.Deserialize<Logbook>(File.ReadAllText(path), options);
+            var book = JsonSerializer.Deserialize<Logbook>(File.ReadAllText(path), options);
+            book.EventTypes.ForEach(t => t.Choices ??= new List<string>());
+            return book;
         }
 
         public Account FindAccount(string email) =>

@@ -109,7 +109,7 @@ keyed.MapGet("/EventType", (HttpRequest rq) =>
     var include = false;
     if (flag != null && !bool.TryParse(flag, out include))
         return Refuse("GET EventType", 400, "includeM2M must be true or false", "includeM2M", $"includeM2M '{flag}' is neither true nor false");
-    var types = book.EventTypes.Where(t => include || t.EventCategory != EventCategory.M2M).ToList();
+    var types = book.EventTypes.Where(t => include || t.EventCategory != TelbeTra.WebService.EventCategoryType.M2M).ToList();
     Console.WriteLine($"GET EventType includeM2M={flag}: {types.Count} event types sent");
     return Results.Json(types);
 });
@@ -194,7 +194,7 @@ keyed.MapPost("/Positions", async (HttpContext ctx) =>
 
 keyed.MapGet("/YachtProperties", (HttpContext ctx) =>
 {
-    Yacht yacht;
+    TelbeTra.WebService.YachtPropertiesGetResponseModel yacht;
     lock (book)
         yacht = book.FindAccount(Owner(ctx)).Yacht;
     Console.WriteLine($"GET YachtProperties {Owner(ctx)}: '{yacht.YachtName}' sent");
