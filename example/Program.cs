@@ -2,7 +2,7 @@
 // folder (the first argument), launches the app as the launcher does, and prints what the screen
 // shows until it is stopped. Lines typed in are the user's touches and the device's events:
 //   show | tap <text> | type <field> = <text> | pick <picker> = <choice> | answer <button> [= <text>]
-//   back | menu | fix <lat> <lng> [accuracy] | gps on|off | net on|off
+//   link <url> | back | menu | fix <lat> <lng> [accuracy] | gps on|off | net on|off
 using System;
 using System.Globalization;
 using System.IO;
@@ -56,6 +56,7 @@ namespace TelbeTra.Example
 					var dialog = Emulator.Screen.Dialogs.LastOrDefault(d => d.Buttons.Contains(parts[0])) ?? throw new InvalidOperationException("No dialog with " + parts[0]);
 					dialog.Answer(parts[0], parts.Length > 1 ? parts[1] : null);
 					break;
+				case "link": Touchscreen.OpenLink(rest); break;
 				case "back": Touchscreen.Back(); break;
 				case "menu": Touchscreen.OpenMenu(); break;
 				case "fix":

@@ -266,8 +266,8 @@ namespace TelbeTra
         }
 
 		/// <summary>
-		/// Logout drops the key and wipes logged positions, events, event types and weather, then
-		/// stops logging, so nothing carries over to the next account.
+		/// Logout drops the key, stops logging (which stores a held-back fix) and then wipes logged
+		/// positions, events, event types and weather, so nothing carries over to the next account.
 		/// </summary>
 		public void OnLogoutHandler(LogoutMessage message)
 		{
@@ -281,14 +281,15 @@ namespace TelbeTra
             db.SaveTransactionPoint();
             db.Commit();
 
+            LoggerState.IsLoggerOn = false;
+            DependencyService.Get<IGeoLocator>().StopLogger();
+
             db.DeleteAll<Model.PositionModel>();
             db.DeleteAll<Model.EventModel>();
             db.DeleteAll<Model.EventTypeModel>();
             db.DeleteAll<Model.WeatherModel>();
 
             PositionCache.Clear();
-
-            DependencyService.Get<IGeoLocator>().StopLogger();
 
             // Page and toolbar changes are marshalled to the UI thread; the toggle is removed only
             // if it was created.

@@ -69,7 +69,7 @@ namespace Xamarin.Forms.Platform.Android
 			return (e as Label)?.Text ?? (e as Button)?.Text ?? (e as Entry)?.Text;
 		}
 
-		/// <summary>Taps a toolbar item, a button, a view with a tap gesture, or a list row, by its text or name.</summary>
+		/// <summary>Taps a toolbar item, a button, a view with a tap gesture, a list row, a table cell or a tab, by its text or name.</summary>
 		public static void Tap(string nameOrText)
 		{
 			var item = ToolbarItems.FirstOrDefault(t => t.Text == nameOrText);
@@ -105,6 +105,11 @@ namespace Xamarin.Forms.Platform.Android
 					table.Model.RowSelected(cell);
 					return;
 				}
+			}
+			if (VisiblePage?.Parent is TabbedPage tabs && tabs.Children.FirstOrDefault(c => c.Title == nameOrText) is Page tab)
+			{
+				tabs.CurrentPage = tab;
+				return;
 			}
 			throw new ArgumentException("Nothing to tap named '" + nameOrText + "' on " + VisiblePage?.Title);
 		}
@@ -157,6 +162,13 @@ namespace Xamarin.Forms.Platform.Android
 				page.Navigation.PopAsync();
 		}
 
+		/// <summary>Follows a link to the address in the shown web view.</summary>
+		public static void OpenLink(string url)
+		{
+			var view = Find<WebView>(nameof(WebView)) ?? throw new ArgumentException("No web view on " + VisiblePage?.Title);
+			WebViewRenderer.Of(view).LoadUrl(url);
+		}
+
 		public static void OpenMenu()
 		{
 			((MasterDetailPage)Root).IsPresented = true;
@@ -177,7 +189,7 @@ namespace Xamarin.Forms.Platform.Android
 				else if (e is Picker p)
 					yield return "  {" + p.Title + "} " + (p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "") + " of " + string.Join(", ", p.Items);
 				else if (e is WebView w)
-					yield return "  (web) " + ((w.Source as UrlWebViewSource)?.Url ?? (w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html");
+					yield return "  (web) " + (WebViewRenderer.Of(w)?.Url ?? (w.Source as UrlWebViewSource)?.Url ?? (w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html");
 				else if (e is TableView table)
 					foreach (var section in table.Root)
 					{
