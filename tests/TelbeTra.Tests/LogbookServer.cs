@@ -86,7 +86,7 @@ namespace TelbeTra.Tests
             return dll;
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

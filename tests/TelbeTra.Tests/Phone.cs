@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Android;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -13,19 +15,13 @@ namespace TelbeTra.Tests
 {
     /// <summary>
     /// Runs a test of the app on a new stand-in phone, in a process of its own as on a phone, with
-    /// the stand-in server that the test run started. The test method calls Start: in the test
+    /// the stand-in server in that process. The test method calls Start: in the test
     /// runner it runs the same test again in the phone's process (once more for each restart, on
     /// the same data folder) and returns false; in the phone's process it boots the phone, launches
     /// the app from SplashActivity and returns true.
     /// </summary>
     public static class Phone
     {
-        static readonly Lazy<LogbookServer> server = new Lazy<LogbookServer>(() =>
-        {
-            var started = new LogbookServer();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => started.Dispose();
-            return started;
-        });
         static string dataDir;
 
         /// <summary>Which start of the phone this process is: 0, then 1 after a restart.</summary>
@@ -35,6 +31,7 @@ namespace TelbeTra.Tests
         {
             if (dataDir != null)
             {
+                StartServer();
                 Emulator.Screen.Printed += Console.WriteLine;
                 Emulator.Boot(dataDir);
                 Emulator.Launch(typeof(App).Assembly);
@@ -50,7 +47,6 @@ namespace TelbeTra.Tests
                     RedirectStandardOutput = true,
                     RedirectStandardError = true
                 };
-                start.Environment["ApiHost"] = server.Value.BaseUrl;
                 using (var process = Process.Start(start))
                 {
                     var error = process.StandardError.ReadToEndAsync();
@@ -61,6 +57,28 @@ namespace TelbeTra.Tests
             }
             Directory.Delete(folder, true);
             return false;
+        }
+
+        /// <summary>The stand-in server, in the phone's process, and the client pointed at it.</summary>
+        static void StartServer()
+        {
+            var url = "http://127.0.0.1:" + LogbookServer.FreePort();
+            new Thread(() => typeof(LogbookService.Logbook).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--urls", url } }))
+            {
+                IsBackground = true
+            }.Start();
+            Environment.SetEnvironmentVariable("ApiHost", url + "/api/");
+            using (var http = new HttpClient())
+                for (var tries = 0; ; tries++)
+                    try
+                    {
+                        http.GetAsync(url).Result.Dispose();
+                        return;
+                    }
+                    catch (AggregateException) when (tries < 200)
+                    {
+                        Thread.Sleep(100);
+                    }
         }
 
         /// <summary>The phone's process: runs the test named by the arguments.</summary>
