@@ -1600,6 +1600,9 @@ namespace TelbeTra
                                 _pendingStartSegmentEvt = AddEvent(segevtModel.ResourceId, null, string.Empty);
                                 PositionCache.NewGroupId();
                                 OverallData = new ObservableCollection<DateTimeChartPoint>();
+                                MinData = new ObservableCollection<DateTimeChartPoint>();
+                                MaxData = new ObservableCollection<DateTimeChartPoint>();
+                                AverageData = new ObservableCollection<DateTimeChartPoint>();
                                 RecentData = new ObservableCollection<DateTimeChartPoint>();
                             }
                             DependencyService.Get<IGeoLocator>().StartLogger(PositionCache.CurrentGroupId);

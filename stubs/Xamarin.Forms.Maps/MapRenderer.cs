@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Maps' Android part: FormsMaps.Init and the MapRenderer that shows a
 // Map in a Google MapView.
 using System;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.OS;
@@ -30,6 +31,11 @@ namespace Xamarin.Forms.Maps.Android
 {
 	public class MapRenderer : ViewRenderer<Map, MapView>, IOnMapReadyCallback
 	{
+		static readonly ConditionalWeakTable<Map, GoogleMap> _shown = new ConditionalWeakTable<Map, GoogleMap>();
+
+		/// <summary>The Google map a shown Map is drawn on, once ready; else null (the device's side reads it).</summary>
+		public static GoogleMap GoogleMapOf(Map map) => _shown.TryGetValue(map, out var googleMap) ? googleMap : null;
+
 		public MapRenderer(Context context) : base(context)
 		{
 		}
@@ -52,6 +58,7 @@ namespace Xamarin.Forms.Maps.Android
 		void IOnMapReadyCallback.OnMapReady(GoogleMap map)
 		{
 			NativeMap = map;
+			_shown.AddOrUpdate(Element, map);
 			OnMapReady(map);
 		}
 
