@@ -75,6 +75,11 @@ namespace TelbeTra.Tests
             Assert.All(rows, r => Assert.Equal(PositionCache.CurrentGroupId, r.GroupId));
             Assert.Equal(new[] { true, true, false, true }, PositionCache.GetGroupLocation().Select(l => l.IsRecord));
             Assert.All(Phone.Rows<EventModel>(), e => Assert.Equal(At(150, 0).ToString(), e.LatLng));
+
+            // The fix dropped before the last stored one is not stored when the logger stops.
+            Phone.Tap("LOGGER IS ON");
+            Phone.Answer("Close Segment", "No");
+            Assert.Equal(3, Phone.Rows<PositionModel>().Length);
         }
 
         [Fact]

@@ -389,9 +389,11 @@ namespace TelbeTra.Droid
 						Latitude = location.Latitude,
 						Longitude = location.Longitude
 					});
-					// Only stored fixes advance the two points that define the course line.
+					// Only stored fixes advance the two points that define the course line; a fix
+					// dropped before a stored one is no longer the last position.
 					_previousLocation2 = _previousLocation;
 					_previousLocation = location;
+					_lastFailLocation = null;
 				}
 				// Flushes when the buffer is full, or on the first stored fix of a new log.
 				if (_dbBuffer.Count >= _maxDbBuffer || (_startNewLog && _dbBuffer.Count > 0))
