@@ -1104,11 +1104,12 @@ namespace TelbeTra
                                     Latitude = Convert.ToDouble(pos[0], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture),
                                     Longitude = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture),
                                     Timestamp = DateTimeHelper.ToDateTimeOffsetFormat(evt.EventDateTime),
-                                    Value = evt.EventDetails
+                                    Value = db.Table<EventModel>().FirstOrDefault(x => x.Id == evt.EventId)?.Value
                                 })
                                 .Success((serverEvt) =>
                                 {
                                     evt.UploadedTime = DateTime.Now;
+                                    evt.ServerEventId = serverEvt.EventKey.ToString();
                                     evt.IsUploading = false;
 
                                     // Mark as uploaded
@@ -1247,7 +1248,7 @@ namespace TelbeTra
                                 Latitude = Convert.ToDouble(pos[0], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture),
                                 Longitude = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture),
                                 Timestamp = DateTimeHelper.ToDateTimeOffsetFormat(evt.EventDateTime),
-                                Value = evt.EventDetails
+                                Value = db.Table<EventModel>().FirstOrDefault(x => x.Id == evt.EventId)?.Value
                             })
                             .Success((serverEvt) =>
                             {
@@ -2227,7 +2228,7 @@ namespace TelbeTra
                         {
                             IsEdit = true,
                             SelectedEventId = context.ResourceId,
-                            SelectedEventValue = context.EventDetails,
+                            SelectedEventValue = DbUtil.GetDb().Table<EventModel>().FirstOrDefault(x => x.Id == context.EventId)?.Value,
                             Location = PositionCache.GetGroupLocation(DateTime.Now.AddMinutes(-10)).LastOrDefault(),
                             ValueCallback = (evtId, value) => {
                                 context.EventDetails = value;

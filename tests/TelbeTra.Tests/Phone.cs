@@ -28,6 +28,9 @@ namespace TelbeTra.Tests
         });
         static string dataDir;
 
+        /// <summary>The stand-in server of the test run; in the test runner only.</summary>
+        public static LogbookServer Server => server.Value;
+
         /// <summary>Which start of the phone this process is: 0, then 1 after a restart.</summary>
         public static int Phase { get; private set; }
 
