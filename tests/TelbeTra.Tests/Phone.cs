@@ -24,8 +24,9 @@ namespace TelbeTra.Tests
     {
         static string dataDir;
 
-        /// <summary>The stand-in server of the test run; in the test runner only.</summary>
-        public static LogbookServer Server => server.Value;
+        /// <summary>In the test runner: what the phone's process printed, its screen and its server.</summary>
+        [ThreadStatic]
+        public static string[] Printed;
 
         /// <summary>Which start of the phone this process is: 0, then 1 after a restart.</summary>
         public static int Phase { get; private set; }
@@ -55,6 +56,7 @@ namespace TelbeTra.Tests
                     var error = process.StandardError.ReadToEndAsync();
                     var output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
+                    Printed = output.Split('\n');
                     Assert.True(process.ExitCode == 0, "On the phone (start " + phase + "):\n" + output + error.Result);
                 }
             }

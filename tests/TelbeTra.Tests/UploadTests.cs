@@ -29,7 +29,7 @@ namespace TelbeTra.Tests
         {
             if (!Phone.Start())
             {
-                Assert.NotNull(Phone.Server.WaitForLine("POST Event", "'/General/Fuel Added'", "value '137' stored"));
+                Assert.Contains(Phone.Printed, l => l.StartsWith("POST Event") && l.Contains("'/General/Fuel Added'") && l.Contains("value '137' stored"));
                 return;
             }
             Trip.Start(uploadSeconds: 1);
@@ -49,7 +49,7 @@ namespace TelbeTra.Tests
         {
             if (!Phone.Start())
             {
-                Assert.NotNull(Phone.Server.WaitForLine("PUT Event", "value '238' updated"));
+                Assert.Contains(Phone.Printed, l => l.StartsWith("PUT Event") && l.Contains("value '238' updated"));
                 return;
             }
             Trip.Start(uploadSeconds: 1, fixes: 4);
