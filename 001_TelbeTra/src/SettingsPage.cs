@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using TelbeTra.Model;
 using Xamarin.Forms;
@@ -113,24 +114,23 @@ namespace TelbeTra
 					{
 						Store(item, t.Result.Text);
 					}
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 		}
 
+		/// <summary>
+		/// Runs on the main thread, so answers are stored one after the other.
+		/// </summary>
 		private void Store(SettingsItem item, string answer)
 		{
 			var db = DbUtil.GetDb();
 			var system = db.Table<SystemModel>().FirstOrDefault();
-			var value = item.Save(system, answer);
+			item.Value = item.Save(system, answer);
 			db.Update(system);
 			db.SaveTransactionPoint();
 			db.Commit();
 
-			Device.BeginInvokeOnMainThread(() =>
-			{
-				item.Value = value;
-				Settings.Reload();
-			});
+			Settings.Reload();
 		}
 
 		private static UserSettings Group(string name, params SettingsItem[] items)
