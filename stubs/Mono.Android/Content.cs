@@ -34,7 +34,7 @@ namespace Android.Content
 		/// <summary>Starts the service on the main thread as Android does: one instance, then OnStartCommand.</summary>
 		public ComponentName StartService(Intent service)
 		{
-			Emulator.Post(() => Emulator.StartService(this, service.Component, service)
+			Emulator.Post(() => Emulator.StartService(service.Component)
 				.OnStartCommand(service, App.StartCommandFlags.None, 1));
 			return new ComponentName(this, service.Component);
 		}
@@ -44,7 +44,7 @@ namespace Android.Content
 		{
 			Emulator.Post(() =>
 			{
-				var instance = Emulator.StartService(this, service.Component, service);
+				var instance = Emulator.StartService(service.Component);
 				conn.OnServiceConnected(new ComponentName(this, service.Component), instance.OnBind(service));
 			});
 			return true;

@@ -132,7 +132,7 @@ namespace Android
 				(button, path) => onPicked(button == "OK" ? path : null)));
 		}
 
-		internal static App.Service StartService(Content.Context context, Type type, Content.Intent intent)
+		internal static App.Service StartService(Type type)
 		{
 			if (!Services.TryGetValue(type, out var service))
 			{
