@@ -282,6 +282,7 @@ namespace TelbeTra
             db.Commit();
 
             LoggerState.IsLoggerOn = false;
+            EngineState.IsEngineOn = false;
             DependencyService.Get<IGeoLocator>().StopLogger();
 
             db.DeleteAll<Model.PositionModel>();

@@ -126,6 +126,7 @@ namespace TelbeTra.Tests
             Phone.LogIn();
             // Two fixes are stored and the last one, on course, is held back until the logger stops.
             LogFixes(6);
+            Phone.Tap("ENGINE IS OFF");
             Phone.Do(() => DbUtil.GetDb().Insert(new WeatherModel()));
             void logOut(string answer)
             {
@@ -153,7 +154,7 @@ namespace TelbeTra.Tests
             Assert.Null(Android.OS.PowerManager.Held);
             Assert.DoesNotContain("Map", Toolbar());
             Phone.LogIn();
-            Assert.True(Shows("LOGGER IS OFF"));
+            Assert.True(Shows("LOGGER IS OFF") && Shows("ENGINE IS OFF"));
         }
     }
 }
