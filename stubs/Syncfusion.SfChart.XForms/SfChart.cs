@@ -1,7 +1,10 @@
 // Stand-in for Syncfusion's SfChart for Xamarin.Forms: the chart view with its title, its axes and
 // its series; a series takes its points from a bindable ItemsSource.
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace Syncfusion.SfChart.XForms
@@ -12,6 +15,14 @@ namespace Syncfusion.SfChart.XForms
 		public ChartAxis PrimaryAxis { get; set; }
 		public ChartAxis SecondaryAxis { get; set; }
 		public ObservableCollection<ChartSeries> Series { get; } = new ObservableCollection<ChartSeries>();
+
+		/// <summary>What the chart shows: its Y-axis range (auto where unset) and each series.</summary>
+		public override string ToString()
+		{
+			var axis = SecondaryAxis as NumericalAxis;
+			return "(chart) y-axis " + (axis?.Minimum?.ToString(CultureInfo.InvariantCulture) ?? "auto") + ".."
+				+ (axis?.Maximum?.ToString(CultureInfo.InvariantCulture) ?? "auto") + "; " + string.Join("; ", Series);
+		}
 	}
 
 	public class ChartTitle
@@ -59,6 +70,14 @@ namespace Syncfusion.SfChart.XForms
 		{
 			get { return (IEnumerable)GetValue(ItemsSourceProperty); }
 			set { SetValue(ItemsSourceProperty, value); }
+		}
+
+		/// <summary>Its number of points and the last point's YValue.</summary>
+		public override string ToString()
+		{
+			var points = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+			var last = points.LastOrDefault();
+			return points.Count + " points" + (last == null ? "" : ", last " + string.Format(CultureInfo.InvariantCulture, "{0:0.##}", last.GetType().GetProperty("YValue")?.GetValue(last)));
 		}
 	}
 

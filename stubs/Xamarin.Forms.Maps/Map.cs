@@ -1,6 +1,8 @@
 // Stand-in for Xamarin.Forms.Maps' shared part: the Map view, the region it shows (MapSpan),
 // positions and distances.
 using System;
+using System.Globalization;
+using System.Linq;
 
 namespace Xamarin.Forms.Maps
 {
@@ -46,6 +48,20 @@ namespace Xamarin.Forms.Maps
 			if (mapSpan == null)
 				throw new ArgumentNullException(nameof(mapSpan));
 			VisibleRegion = mapSpan;
+		}
+
+		/// <summary>What the map shows: its centre and the lines drawn on its Google map, with the last point.</summary>
+		public override string ToString()
+		{
+			var lines = Android.MapRenderer.GoogleMapOf(this)?.Polylines;
+			var last = lines?.LastOrDefault()?.Points.LastOrDefault();
+			return "(map) centre " + (VisibleRegion == null ? "none" : LatLng(VisibleRegion.Center.Latitude, VisibleRegion.Center.Longitude))
+				+ "; " + (lines?.Count ?? 0) + " lines" + (last == null ? "" : ", last " + LatLng(last.Latitude, last.Longitude));
+		}
+
+		static string LatLng(double latitude, double longitude)
+		{
+			return string.Format(CultureInfo.InvariantCulture, "{0:0.####},{1:0.####}", latitude, longitude);
 		}
 	}
 

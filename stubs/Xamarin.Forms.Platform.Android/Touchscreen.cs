@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -148,15 +150,19 @@ namespace Xamarin.Forms.Platform.Android
 
 		public static void Pick(string nameOrTitle, string choice)
 		{
-			var picker = Find<Picker>(nameOrTitle) ?? throw new ArgumentException("No picker '" + nameOrTitle + "'");
-			if (!picker.IsEnabled)
-				return;
+			var picker = Views.OfType<Picker>().FirstOrDefault(p => p.IsEnabled && Matches(p, nameOrTitle))
+				?? throw new ArgumentException("No picker '" + nameOrTitle + "' that can be picked");
 			picker.SelectedIndex = picker.Items.IndexOf(choice);
 		}
 
-		/// <summary>The back key: the page may consume it, else the navigation stack pops.</summary>
+		/// <summary>The back key: it closes an open menu; else the page may consume it, else the navigation stack pops.</summary>
 		public static void Back()
 		{
+			if (Root is MasterDetailPage master && master.IsPresented)
+			{
+				master.IsPresented = false;
+				return;
+			}
 			var page = VisiblePage;
 			if (!page.SendBackButtonPressed() && page.Navigation.NavigationStack.Count > 1)
 				page.Navigation.PopAsync();
@@ -174,7 +180,15 @@ namespace Xamarin.Forms.Platform.Android
 			((MasterDetailPage)Root).IsPresented = true;
 		}
 
-		/// <summary>What the shown page holds, one line each: texts, buttons, entries, pickers, list rows.</summary>
+		/// <summary>The text a web view shows: no head, scripts, styles or elements hidden by display: none; no tags.</summary>
+		static string HtmlText(string html)
+		{
+			html = Regex.Replace(html ?? "", @"<(head|script|style)\b.*?</\1>|<(\w+)[^>]*display:\s*none[^>]*>.*?</\2>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			return Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
+		}
+
+		/// <summary>What the shown page holds, one line each: texts, buttons, entries, pickers, web views' text, list rows,
+		/// and views that describe themselves (charts, maps).</summary>
 		public static IEnumerable<string> Describe()
 		{
 			yield return "[page] " + VisiblePage?.Title + "  toolbar: " + string.Join(" ", ToolbarItems.Select(t => "[" + t.Text + "]"));
@@ -189,7 +203,7 @@ namespace Xamarin.Forms.Platform.Android
 				else if (e is Picker p)
 					yield return "  {" + p.Title + "} " + (p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "") + " of " + string.Join(", ", p.Items);
 				else if (e is WebView w)
-					yield return "  (web) " + (WebViewRenderer.Of(w)?.Url ?? (w.Source as UrlWebViewSource)?.Url ?? (w.Source as HtmlWebViewSource)?.Html?.Length + " chars of html");
+					yield return "  (web) " + (WebViewRenderer.Of(w)?.Url ?? (w.Source as UrlWebViewSource)?.Url ?? HtmlText((w.Source as HtmlWebViewSource)?.Html));
 				else if (e is TableView table)
 					foreach (var section in table.Root)
 					{
@@ -201,6 +215,8 @@ namespace Xamarin.Forms.Platform.Android
 					foreach (var row in (list.ItemsSource ?? new object[0]).Cast<object>())
 						yield return "  - " + string.Join(" | ", row.GetType().GetProperties().Where(pr => pr.PropertyType == typeof(string))
 							.Select(pr => pr.GetValue(row) as string).Where(s => !string.IsNullOrEmpty(s)));
+				else if (e is View && e.GetType().GetMethod(nameof(ToString), System.Type.EmptyTypes).DeclaringType != typeof(object))
+					yield return "  " + e;
 			}
 		}
 	}
