@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using System.Linq;
 using Xamarin.Forms.Maps;
 using SQLite;
+using System.Threading.Tasks;
 
 namespace TelbeTra
 {
@@ -260,7 +261,7 @@ namespace TelbeTra
           // Deselect all menu
           ResetAllMenu();
         }
-      });
+      }, TaskScheduler.FromCurrentSynchronizationContext());
     }
     
     public void HandleMenuChange(MenuChangeMessage message)

@@ -165,13 +165,13 @@ namespace TelbeTra
 
 			GeoLocation prevLocation = DependencyService.Get<IGeoLocator>().GetLastLocation();
 
-			// Matching ignores case, and the replacement text is taken as a regex replacement
-			// pattern, so a '$' in a stored name is treated as a substitution token.
-			source = Regex.Replace(source, @"\$YACHT_NAME", yachtName, RegexOptions.IgnoreCase);
-			source = Regex.Replace(source, @"\$YACHT_MMSI", yachtMmsi, RegexOptions.IgnoreCase);
+			// Matching ignores case; a '$' in a stored value is doubled, so the replacement shows it
+			// as typed.
+			source = Regex.Replace(source, @"\$YACHT_NAME", yachtName.Replace("$", "$$"), RegexOptions.IgnoreCase);
+			source = Regex.Replace(source, @"\$YACHT_MMSI", yachtMmsi.Replace("$", "$$"), RegexOptions.IgnoreCase);
 			// Only the exact "$YACHT_CALL_SIGN_LETTERS" token is matched, and a call sign is
 			// always filled in.
-			source = Regex.Replace(source, @"\$YACHT_CALL_SIGN_LETTERS", yachtCallSign, RegexOptions.IgnoreCase);
+			source = Regex.Replace(source, @"\$YACHT_CALL_SIGN_LETTERS", yachtCallSign.Replace("$", "$$"), RegexOptions.IgnoreCase);
 
 			if (prevLocation != null)
 			{

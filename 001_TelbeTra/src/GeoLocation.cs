@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace TelbeTra
 {
@@ -19,11 +20,11 @@ namespace TelbeTra
 		public bool IsRecord { get; set; }
 
 		/// <summary>
-		/// "lat,lng" in the current culture, as events store it in LatLng.
+		/// "lat,lng" in the invariant culture, as events store it in LatLng.
 		/// </summary>
 		public override string ToString()
 		{
-			return Latitude.ToString() + "," + Longitude.ToString();
+			return Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture);
 		}
 
 		public double Distance(GeoLocation other, GeoDistanceUnit unit)

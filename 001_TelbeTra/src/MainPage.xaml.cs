@@ -704,23 +704,27 @@ namespace TelbeTra
             InitMapData();
 
             // Handle size changed for graph display
-            MainContentWrapper.SizeChanged += (d, e) => {
-                var height = MainContentWrapper.Height;
-
-                var chartHeight = height / 2;
-                var graphHeight = chartHeight / 2;
-                var mapHeight = chartHeight / 2;
-
-                OverallMapWrapper.HeightRequest = mapHeight;
-                OverallChart.HeightRequest = graphHeight;
-                RecentChart.HeightRequest = graphHeight;
-            };
+            MainContentWrapper.SizeChanged -= OnMainContentSizeChanged;
+            MainContentWrapper.SizeChanged += OnMainContentSizeChanged;
 
             Settings.OnSettingsChanged -= OnSettingsChanged;
             Settings.OnSettingsChanged += OnSettingsChanged;
 
             MessagingCenter.Send<Message>(new Message(), "ChangeMapMenu");
             MessagingCenter.Send<MenuChangeMessage>(new MenuChangeMessage{Menu = MenuType.Logger}, "MenuChange");
+        }
+
+        public void OnMainContentSizeChanged(object d, EventArgs e)
+        {
+            var height = MainContentWrapper.Height;
+
+            var chartHeight = height / 2;
+            var graphHeight = chartHeight / 2;
+            var mapHeight = chartHeight / 2;
+
+            OverallMapWrapper.HeightRequest = mapHeight;
+            OverallChart.HeightRequest = graphHeight;
+            RecentChart.HeightRequest = graphHeight;
         }
 
         protected override void OnDisappearing()
@@ -1273,16 +1277,20 @@ namespace TelbeTra
                         // Deletion callback
                         Action<EventModel> deleteEvt = (evt) =>
                         {
-                            // The server id is kept before the local row is deleted. When it is
-                            // null the event never reached the server, so deleting it locally is
-                            // enough.
+                            // When the server id is null the event never reached the server, so
+                            // deleting it locally is enough; else the local row is deleted once the
+                            // server has deleted its copy, and a failed request is sent again.
                             var serverEventId = evt.ServerEventId;
-                            db.Delete(evt);
-                            db.SaveTransactionPoint();
-                            db.Commit();
+                            Action deleteLocal = () =>
+                            {
+                                db.Delete(evt);
+                                db.SaveTransactionPoint();
+                                db.Commit();
+                            };
 
                             if (serverEventId == null)
                             {
+                                deleteLocal();
                                 return;
                             }
                             
@@ -1292,7 +1300,7 @@ namespace TelbeTra
                                 // Guid; for other events it is parsed as a long event key,
                                 // matching how the upload success handlers store them.
                                 Api.Call<Picture>().Delete(serverEventId.ToGuid().Value)
-                                    .Success(serverEvt => Console.WriteLine("Success"));
+                                    .Success(serverEvt => deleteLocal());
                             }
                             else
                             {
@@ -1300,7 +1308,7 @@ namespace TelbeTra
                                 {
                                     EventKey = serverEventId.ToLong().Value
                                 })
-                                .Success(serverEvt => Console.WriteLine("Success"));
+                                .Success(serverEvt => deleteLocal());
                             }
                         };
 
@@ -1426,7 +1434,7 @@ namespace TelbeTra
             // Update duration
             ThreadScheduler.Add(() => {
                 if (LoggerState.IsLoggerOn){
-                    var duration = $"{(DateTime.Now - LogStartTime).Hours}h {(DateTime.Now - LogStartTime).Minutes}m";
+                    var duration = $"{(int)(DateTime.Now - LogStartTime).TotalHours}h {(DateTime.Now - LogStartTime).Minutes}m";
                     Device.BeginInvokeOnMainThread(()=> {
                         LogStartTitle.Text = "SINCE LOG START (" + duration + ")";
                     });
@@ -1607,7 +1615,7 @@ namespace TelbeTra
                                 RecentData = new ObservableCollection<DateTimeChartPoint>();
                             }
                             DependencyService.Get<IGeoLocator>().StartLogger(PositionCache.CurrentGroupId);
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -1671,7 +1679,7 @@ namespace TelbeTra
                             AddEvent(stopEvt.ResourceId, PositionCache.GetGroupLatestLocation(), string.Empty);
                             PositionCache.NewGroupId();
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else if (Settings.StopSegment == StopSegmentAction.AlwaysClose)
                 {
@@ -2322,7 +2330,7 @@ namespace TelbeTra
 
                 Device.BeginInvokeOnMainThread(() => {
                     Console.WriteLine(t.IsCanceled);
-                    if (t.Result != "Cancel")
+                    if (t.Result != null && t.Result != "Cancel")
                     {
                         var isFromCamera = t.Result == "Take Photo";
 

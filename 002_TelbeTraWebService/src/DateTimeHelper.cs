@@ -6,13 +6,13 @@ namespace TelbeTra.WebService
     public static class DateTimeHelper
     {
         /// <summary>
-        /// Appends the local offset only when the round-trip text lacks a '+', so UTC values keep
-        /// their trailing 'Z' and unspecified-kind values gain an offset they otherwise lack.
+        /// Appends the local offset only to unspecified-kind values, whose round-trip text lacks
+        /// one; UTC values keep their trailing 'Z' and local values their own offset.
         /// </summary>
         public static string ToDateTimeOffsetFormat(this DateTime dt)
         {
             var src = dt.ToString("o");
-            return src + (src.Contains("+") ? "" : dt.ToString("zzz"));
+            return src + (dt.Kind == DateTimeKind.Unspecified ? dt.ToString("zzz") : "");
         }
 
     }

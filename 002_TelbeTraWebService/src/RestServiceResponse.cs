@@ -34,9 +34,9 @@ namespace TelbeTra.WebService
         {
             try
             {
-                // Any status below 400 counts as success, including a status of 0 from a transport
-                // failure.
-                if ((int)result.StatusCode < 400)
+                // Any status from 1 to 399 counts as success; a status of 0 from a transport
+                // failure is a failure.
+                if (result.StatusCode != 0 && (int)result.StatusCode < 400)
                 {
                     var data = result.Content;
                     T model = default(T);
@@ -55,9 +55,9 @@ namespace TelbeTra.WebService
                 {
                     if (_failFunc != null)
                     {
-                        // Falls back to the HTTP status text when the body is empty or is not a
-                        // readable ErrorMessage.
-                        var errmsg = result.StatusDescription;
+                        // Falls back to the HTTP status text, or the transport's error when there
+                        // is none, when the body is empty or is not a readable ErrorMessage.
+                        var errmsg = result.StatusDescription ?? result.ErrorMessage;
                         try
                         {
                             var content = result.Content;

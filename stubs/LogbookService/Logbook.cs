@@ -78,11 +78,9 @@ namespace LogbookService
         public static double? Coordinate(string text, double limit) =>
             double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) && Math.Abs(v) <= limit ? v : null;
 
-        // The client's ToDateTimeOffsetFormat appends the local offset whenever the round-trip
-        // text has no '+': so UTC times come as "...Z+00:00" and negative offsets twice
-        // ("...-05:00-05:00"). The first zone is the time's own; a repeated one is dropped.
+        // A round-trip time with one zone, 'Z' or an offset, as ToDateTimeOffsetFormat writes it.
         static readonly Regex TimeText = new Regex(
-            @"^(\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d(\.\d+)?(Z|[+-]\d\d:\d\d))([+-]\d\d:\d\d)?$");
+            @"^(\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d(\.\d+)?(Z|[+-]\d\d:\d\d))$");
 
         /// <summary>
         /// A time as the client writes it, with its zone; null when missing or unreadable.

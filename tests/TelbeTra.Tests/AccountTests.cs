@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android;
 using TelbeTra.Model;
@@ -128,6 +129,8 @@ namespace TelbeTra.Tests
             LogFixes(6);
             Phone.Tap("ENGINE IS OFF");
             Phone.Do(() => DbUtil.GetDb().Insert(new WeatherModel()));
+            var sentOnMain = new List<bool>();
+            Phone.Do(() => MessagingCenter.Subscribe<LogoutMessage>(sentOnMain, "Logout", m => sentOnMain.Add(Emulator.IsMainThread)));
             void logOut(string answer)
             {
                 Phone.Do(() =>
@@ -144,6 +147,7 @@ namespace TelbeTra.Tests
             Assert.NotNull(Emulator.Screen.Notification);
             logOut("Yes");
             Phone.WaitForPage("Login");
+            Assert.Equal(new[] { true }, sentOnMain);
             Assert.Null(Row().ActivationKey);
             Assert.Empty(Phone.Rows<PositionModel>());
             Assert.Empty(Phone.Rows<EventModel>());

@@ -190,6 +190,8 @@ namespace TelbeTra.Tests
             Phone.LogIn();
             var page = Phone.Get(() => (MainPage)Touchscreen.VisiblePage);
             var group = PositionCache.CurrentGroupId;
+            var listChangedOffMain = false;
+            Phone.Do(() => page.Events.CollectionChanged += (s, e) => listChangedOffMain |= !Emulator.IsMainThread);
             Phone.Tap("LOGGER IS OFF");
             Phone.Answer("Start New Logbook Segment", "No");
             Phone.WaitFor(() => Emulator.Screen.Notification != null, "the logging notification");
@@ -206,6 +208,7 @@ namespace TelbeTra.Tests
             Phone.WaitFor(() => Emulator.Screen.Notification != null, "the logging notification");
             Assert.NotEqual(group, PositionCache.CurrentGroupId);
             Assert.Empty(new[] { page.OverallData, page.RecentData, page.MinData, page.AverageData, page.MaxData }.SelectMany(d => d));
+            Assert.False(listChangedOffMain);
 
             Phone.Do(() =>
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using TelbeTra.Model;
 using Xunit;
@@ -36,6 +37,24 @@ namespace TelbeTra.Tests
             Assert.Equal(0, At(1, 0).Bearing(At(0, 0)), 6);
             Assert.Equal(90, At(0, 1).Bearing(At(0, 0)), 6);
             Assert.Equal(270, At(0, 0).Bearing(At(0, 1)), 6);
+        }
+
+        [Fact]
+        public void PositionsAreWrittenWithADecimalPointInACultureWithADecimalComma()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                Assert.Equal("52.5,-4.25", new PositionModel { Latitude = 52.5, Longitude = -4.25 }.GetLatLng());
+                Assert.Equal("52.5,-4.25", At(52.5, -4.25).ToString());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using TelbeTra.WebService;
 using Xunit;
@@ -50,6 +53,18 @@ namespace TelbeTra.Tests
         {
             Assert.Equal("Wrong e-mail address or password", Failure(Api.Login(DemoEmail, "not-the-password", DeviceId)));
             Assert.Equal("Wrong e-mail address or password", Failure(Api.Login("nobody@logbook.example", DemoPassword, DeviceId)));
+        }
+
+        [Fact]
+        public void AConnectionClosedWithoutAnAnswerFailsWithTheTransportsError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.AcceptSocketAsync().ContinueWith(t => { Thread.Sleep(200); t.Result.Close(); });
+            Environment.SetEnvironmentVariable("ApiHost", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/api/");
+
+            Assert.False(string.IsNullOrEmpty(Failure(Api.Login(DemoEmail, DemoPassword, DeviceId))));
+            listener.Stop();
         }
 
         [Fact]

@@ -190,7 +190,7 @@ namespace TelbeTra.Droid
 
 		/// <summary>
 		/// The buffer is cleared only after every insert and the commit succeed. If anything
-		/// throws, the entries stay buffered for the next purge.
+		/// throws, the inserts are rolled back and the entries stay buffered for the next purge.
 		/// </summary>
 		public void PurgeDbBuffer()
 		{
@@ -198,18 +198,19 @@ namespace TelbeTra.Droid
 			{
 				if (_dbBuffer != null && _dbBuffer.Count > 0)
 				{
+					_conn.SaveTransactionPoint();
 					foreach (var pos in _dbBuffer)
 					{
 						_conn.Insert(pos);
 					}
-					_conn.SaveTransactionPoint();
 					_conn.Commit();
 					_dbBuffer.Clear();
 				}
 			}
-			catch
+			catch (Exception e)
 			{
-
+				_conn.Rollback();
+				Console.WriteLine("Error while storing positions: " + e.Message);
 			}
 		}
 

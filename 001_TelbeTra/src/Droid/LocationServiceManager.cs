@@ -149,6 +149,7 @@ namespace TelbeTra.Droid
 			if (_service != null)
 			{
 				_service.LocationChanged -= LocationServiceListener;
+				_service.ProviderDisabled -= LocationServiceDisabled;
 				_service = null;
 			}
 			if (_listeners != null)

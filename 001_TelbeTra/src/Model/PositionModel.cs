@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using SQLite;
 
 namespace TelbeTra.Model
@@ -33,8 +34,8 @@ namespace TelbeTra.Model
 
     public string GetLatLng()
     {
-      // Formats each double with the current culture.
-      return Latitude.ToString() + "," + Longitude.ToString();
+      // Formats each double with the invariant culture, so the comma only separates the two.
+      return Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture);
     }
   }
 }
