@@ -2062,7 +2062,7 @@ namespace TelbeTra
                         {
                             callback(file);
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 catch (Exception ex)
                 {
@@ -2086,7 +2086,7 @@ namespace TelbeTra
                         {
                             callback(file);
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 catch (Exception ex)
                 {

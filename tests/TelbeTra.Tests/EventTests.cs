@@ -157,6 +157,8 @@ namespace TelbeTra.Tests
             if (!Phone.Start())
                 return;
             Trip.Start();
+            var listChangedOffMain = false;
+            Phone.Do(() => Trip.Main.Events.CollectionChanged += (s, e) => listChangedOffMain |= !Emulator.IsMainThread);
             Trip.Photo("Take Photo", "Camera");
             Phone.WaitFor(() => Trip.Row(Constants.ImageEventId) != null, "the photo");
             var row = Trip.Row(Constants.ImageEventId);
@@ -165,6 +167,7 @@ namespace TelbeTra.Tests
             Assert.Equal(Trip.Latest, row.LatLng);
             Phone.WaitFor(() => Trip.List[0].EventName == "Photo", "the photo listed");
             Assert.NotNull(Trip.List[0].Image);
+            Assert.False(listChangedOffMain);
         }
 
         [Fact]
