@@ -1,4 +1,4 @@
-// Stand-in for the logbook web service that the client in 002_TelbeTraWebService calls, written
+// Stand-in for the logbook web service that the client in TelbeTra.WebService calls, written
 // from the client's calls. This file holds its state (in memory, seeded from logbook-data.json)
 // and the checks of the values the client sends.
 using System;

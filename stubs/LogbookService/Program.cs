@@ -1,4 +1,4 @@
-// Stand-in for the logbook web service that the client in 002_TelbeTraWebService calls, written
+// Stand-in for the logbook web service that the client in TelbeTra.WebService calls, written
 // from the client's calls: the paths under api/, the fields RestSharp sends (query string for GET
 // and DELETE, form fields for POST and PUT, multipart for the picture) and the replies the
 // client reads. State is kept in memory; each handled request prints one line to stdout.
