@@ -576,7 +576,7 @@ namespace TelbeTra
         public GeoLocation PreviousLocation { get; set; }
         
         private DateTime MaxRecentTime { get; set; }
-        private bool IsCachRendered { get; set; }
+        private bool IsCacheRendered { get; set; }
         private bool InitCompleted { get; set; }
 
         private int TotalUploaded { get; set; }
@@ -637,9 +637,9 @@ namespace TelbeTra
 
                 // The cache may hold fewer records than the database has uploaded rows, so the
                 // difference can go negative; it is clamped to zero for display.
-                var pendinUpload = PositionCache.GetRecordCount() - TotalUploaded;
-                pendinUpload = pendinUpload < 0 ? 0 : pendinUpload;
-                LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendinUpload} pending upload.";
+                var pendingUpload = PositionCache.GetRecordCount() - TotalUploaded;
+                pendingUpload = pendingUpload < 0 ? 0 : pendingUpload;
+                LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendingUpload} pending upload.";
             }
         }
 
@@ -693,11 +693,11 @@ namespace TelbeTra
             base.OnAppearing();
 
             // Process position cache
-            if (!IsCachRendered)
+            if (!IsCacheRendered)
             {
                 RenderPositionCache();
             }
-            IsCachRendered = true;
+            IsCacheRendered = true;
             InitCompleted = true;
 
             // Render map at the end
@@ -755,7 +755,7 @@ namespace TelbeTra
                 if (locations.Length > 1)
                 {
                     // Adding red colour line
-                    Map.AddPolylines(locations.Select(x => x).ToArray());
+                    Map.AddPolylines(locations);
 
                     // Zooming Map
                     var lat = locations.Average(x => x.Latitude);
@@ -797,15 +797,14 @@ namespace TelbeTra
             chart.VerticalOptions = LayoutOptions.FillAndExpand;
 
             // Initialising Chart
-            var chartCopy = chart;
-            chartCopy.Title.Font = chart.Title.Font.WithSize(1);
-            chartCopy.SecondaryAxis.LabelStyle.Font = chart.SecondaryAxis.LabelStyle.Font.WithSize(Device.OnPlatform<int>(10, 16, 16));
-            chartCopy.SecondaryAxis.LabelStyle.LabelsPosition = AxisElementPosition.Inside;
-            chartCopy.SecondaryAxis.LabelStyle.Margin = new Thickness(-25, 0, 0, 0);
+            chart.Title.Font = chart.Title.Font.WithSize(1);
+            chart.SecondaryAxis.LabelStyle.Font = chart.SecondaryAxis.LabelStyle.Font.WithSize(Device.OnPlatform<int>(10, 16, 16));
+            chart.SecondaryAxis.LabelStyle.LabelsPosition = AxisElementPosition.Inside;
+            chart.SecondaryAxis.LabelStyle.Margin = new Thickness(-25, 0, 0, 0);
 
-            if (chartCopy.SecondaryAxis is NumericalAxis)
+            if (chart.SecondaryAxis is NumericalAxis)
             {
-                var axis = (NumericalAxis)chartCopy.SecondaryAxis;
+                var axis = (NumericalAxis)chart.SecondaryAxis;
                 axis.Minimum = Settings.GraphYMin;
                 axis.Maximum = Settings.GraphYMax;
             }
@@ -821,7 +820,7 @@ namespace TelbeTra
 
                 fastLine.BindingContext = this;
                 fastLine.SetBinding(FastLineSeries.ItemsSourceProperty, name.Item1);
-                chartCopy.Series.Add(fastLine);
+                chart.Series.Add(fastLine);
             }
 
             // Add Invisible button to react
@@ -1414,11 +1413,10 @@ namespace TelbeTra
                                 }
 
                                 // Label update
-                                var tempHv = this;
-                                tempHv.TotalUploaded = db.Table<PositionModel>().Count(p => p.PostedTime != null);
-                                var pendinUpload = PositionCache.GetRecordCount() - tempHv.TotalUploaded;
-                                pendinUpload = pendinUpload < 0 ? 0 : pendinUpload;
-                                tempHv.LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendinUpload} pending upload.";
+                                TotalUploaded = db.Table<PositionModel>().Count(p => p.PostedTime != null);
+                                var pendingUpload = PositionCache.GetRecordCount() - TotalUploaded;
+                                pendingUpload = pendingUpload < 0 ? 0 : pendingUpload;
+                                LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendingUpload} pending upload.";
                             })
                             .Always(x => isPositionUploading = false);
                         }
@@ -1910,8 +1908,8 @@ namespace TelbeTra
                     {
                         // Each point is scaled into the bitmap inside the padding: with width 100
                         // and padding 10, X spans 10 to 90.
-                        var convX = (bitmap.Width - padding * 2) / (double)(maxX - minX);
-                        var convY = (bitmap.Height - vertPadding * 2) / (double)(maxY - minY);
+                        var convX = (bitmap.Width - padding * 2) / (maxX - minX);
+                        var convY = (bitmap.Height - vertPadding * 2) / (maxY - minY);
                         var x = (int)Math.Round((pos.X - minX) * convX) + padding;
                         var y = (int)Math.Round((pos.Y - minY) * convY) + vertPadding;
 
@@ -2071,7 +2069,7 @@ namespace TelbeTra
             }
             else
             {
-                var lststorageOptions = new CameraMediaStorageOptions
+                var storageOptions = new CameraMediaStorageOptions
                 {
                     Name = "Dalleno - " + Guid.NewGuid().ToString(),
                     Directory = "Dalleno",
@@ -2079,7 +2077,7 @@ namespace TelbeTra
 
                 try
                 {
-                    mediaPicker.SelectPhotoAsync(lststorageOptions).ContinueWith(t =>
+                    mediaPicker.SelectPhotoAsync(storageOptions).ContinueWith(t =>
                     {
                         MediaFile file = t.Result;
                         if (callback != null)
@@ -2189,9 +2187,9 @@ namespace TelbeTra
             // are changed only on the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                var pendinUpload = PositionCache.GetRecordCount() - TotalUploaded;
-                pendinUpload = pendinUpload < 0 ? 0 : pendinUpload;
-                LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendinUpload} pending upload.";
+                var pendingUpload = PositionCache.GetRecordCount() - TotalUploaded;
+                pendingUpload = pendingUpload < 0 ? 0 : pendingUpload;
+                LocationStatus = $"{PositionCache.GetRecordCount()} positions logged, {pendingUpload} pending upload.";
                 UpdateStats();
                 UpdateMap(location);
                 UpdateEventLocation();
@@ -2445,14 +2443,14 @@ namespace TelbeTra
                     Text = txt,
                     Placeholder = "Auto"
                 };
-                var val2 = UserDialogs.Instance.PromptAsync(cfg);
+                var prompt = UserDialogs.Instance.PromptAsync(cfg);
 
-                val2.ContinueWith(t =>
+                prompt.ContinueWith(t =>
                 {
-                    var b = t.Result;
-                    if (b.Ok)
+                    var result = t.Result;
+                    if (result.Ok)
                     {
-                        callback(b.Text);
+                        callback(result.Text);
                     }
                 });
             };

@@ -66,7 +66,7 @@ namespace TelbeTra
       // device's last fix instead.
       if (locations.Length > 1)
       {
-        Map.AddPolylines(locations.Select(x => x).ToArray());
+        Map.AddPolylines(locations);
         // Centres on the newest cached point with a 0.5 km radius.
         var lat = locations.Select(x => x.Latitude).Last();
         var lon = locations.Select(x => x.Longitude).Last();
