@@ -63,16 +63,16 @@ namespace TelbeTra
 		{
 			if (data is BrowserData)
 			{
-				var _data = (BrowserData)data;
-				Url = _data.Url;
-				Title = _data.Name;
+				var browserData = (BrowserData)data;
+				Url = browserData.Url;
+				Title = browserData.Name;
 
 				MessagingCenter.Send<MenuChangeMessage>(new MenuChangeMessage()
 				{
-					Menu = _data.MenuType
+					Menu = browserData.MenuType
 				}
 				, "MenuChange");
-				this._data = (BrowserData)data;
+				_data = browserData;
 			}
 		}
 	}

@@ -141,51 +141,42 @@ namespace TelbeTra
             Page page = null;
 			switch (message.View) {
                 case NameView.Main:
-                    var mainPage = new MainPage();
-                    page = mainPage;
-                    SetPage(mainPage, message.ClearStack);
+                    page = new MainPage();
+                    SetPage(page, message.ClearStack);
                     break;
 				case NameView.Register:
-                    var registerPage = new RegisterPage();
-                    page = registerPage;
-                    SetPage(registerPage, message.ClearStack);
+                    page = new RegisterPage();
+                    SetPage(page, message.ClearStack);
 					break;
                 case NameView.CreateEvent:
-                    var newEvent = new NewEventPage();
-                    page = newEvent;
-                    SetPage(newEvent, message.ClearStack);
+                    page = new NewEventPage();
+                    SetPage(page, message.ClearStack);
 					break;
                 // Editing reuses the create page; the event to edit arrives through ViewData
                 // below.
                 case NameView.EditEvent:
-                    var editEvent = new NewEventPage();
-                    page = editEvent; 
-                    SetPage(editEvent, message.ClearStack);
+                    page = new NewEventPage();
+                    SetPage(page, message.ClearStack);
                     break;
                 case NameView.Map:
-                    var map = new MapPage();
-                    page = map; 
-                    SetPage(map, message.ClearStack);
+                    page = new MapPage();
+                    SetPage(page, message.ClearStack);
                     break;
                 case NameView.Weather:
-                    var weather = new WeatherPage();
-                    page = weather;
-                    SetPage(weather, message.ClearStack);
+                    page = new WeatherPage();
+                    SetPage(page, message.ClearStack);
                     break;
                 case NameView.Browser:
-                    var home = new BrowserPage();
-                    page = home;
-                    SetPage(home, message.ClearStack);
+                    page = new BrowserPage();
+                    SetPage(page, message.ClearStack);
                     break;
                 case NameView.Emergency:
-                    var em = new EmergencyPage();
-                    page = em;
-                    SetPage(em, message.ClearStack);
+                    page = new EmergencyPage();
+                    SetPage(page, message.ClearStack);
                     break;
                 case NameView.Settings:
-                    var settings = new SettingsPage();
-                    page = settings;
-                    SetPage(settings, message.ClearStack);
+                    page = new SettingsPage();
+                    SetPage(page, message.ClearStack);
                     break;
 			}
 
