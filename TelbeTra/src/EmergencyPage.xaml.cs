@@ -114,7 +114,7 @@ namespace TelbeTra
 					"Zulu"
 				};
 
-				String[] numbersToToAlphabetKeyword = {
+				String[] numbersToAlphabetKeyword = {
 					"Zero",
 					"One",
 					"Two",
@@ -131,24 +131,22 @@ namespace TelbeTra
 				for (int i = 0; i < yachtCallSign.Length; i++)
 				{
 					char c = yachtCallSign[i];
-					char d = yachtCallSign[i];
 
 					if (c >= 'A' && c <= 'Z')
 					{
-						// 65 is 'A', so 'A' maps to index 0 ("Alpha") and 'Z' to 25 ("Zulu").
-						int key = (int)c - 65;
+						// 'A' maps to index 0 ("Alpha") and 'Z' to 25 ("Zulu").
+						int key = c - 'A';
 						string val = charsToAlphabetKeyword[key];
 						alphabetKeywords.Add(val);
 					}
 					else if (c >= '0' && c <= '9')
 					{
-						// 48 is '0', so digits map to 0..9; e.g. "AB1" reads "Alpha Bravo One
-						// (AB1)".
-						int key = (int)c - 48;
-						string val = numbersToToAlphabetKeyword[key];
+						// Digits map to 0..9; e.g. "AB1" reads "Alpha Bravo One (AB1)".
+						int key = c - '0';
+						string val = numbersToAlphabetKeyword[key];
 						alphabetKeywords.Add(val);
 					}
-					else alphabetKeywords.Add(d.ToString());
+					else alphabetKeywords.Add(c.ToString());
 
 				}
 
