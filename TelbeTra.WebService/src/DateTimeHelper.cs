@@ -11,7 +11,7 @@ namespace TelbeTra.WebService
         /// </summary>
         public static string ToDateTimeOffsetFormat(this DateTime dt)
         {
-            var src = dt.ToString("o");
+            var src = dt.ToString(Constants.DateTimeFormat);
             return src + (dt.Kind == DateTimeKind.Unspecified ? dt.ToString("zzz") : "");
         }
 
