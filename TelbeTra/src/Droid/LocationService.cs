@@ -305,10 +305,10 @@ namespace TelbeTra.Droid
 			double hypotenuse = currentLoc.Distance(estLoc, GeoDistanceUnit.Meters);
 
 			//Use cos triangle to determine variables
-			double cosTheta = Math.Acos((opposite * opposite + adjacent * adjacent - hypotenuse * hypotenuse) / (2 * opposite * adjacent));
+			double theta = Math.Acos((opposite * opposite + adjacent * adjacent - hypotenuse * hypotenuse) / (2 * opposite * adjacent));
 			// This is the perpendicular offset from the line. For example, adjacent 100 m at 30°
 			// gives 50 m.
-			double finalDistance = adjacent * Math.Sin(cosTheta);
+			double finalDistance = adjacent * Math.Sin(theta);
 
 			if (!Double.IsNaN(finalDistance))
 				return finalDistance;
@@ -339,7 +339,7 @@ namespace TelbeTra.Droid
 				}
 			}
 
-            bool isFailedLocation = true;
+            bool isRecord = true;
 
 			// The filter needs two stored previous points and is skipped on the first fix of a
 			// log.
@@ -356,12 +356,12 @@ namespace TelbeTra.Droid
                 {
                     // Kept so StopLogging can store the last dropped position.
                     _lastFailLocation = location;
-                    isFailedLocation = false;
+                    isRecord = false;
 
                 }
             }
 
-			if (isFailedLocation)
+			if (isRecord)
 			{
 				_lastSuccessTime = System.DateTime.Now;
 			}
@@ -380,7 +380,7 @@ namespace TelbeTra.Droid
 				if (_conn == null) _conn = GetDbConnection();
 				if (_dbBuffer == null) _dbBuffer = new List<Model.PositionModel>();
 
-				if (isFailedLocation)
+				if (isRecord)
 				{
 					_dbBuffer.Add(new Model.PositionModel()
 					{
