@@ -585,7 +585,7 @@ namespace TelbeTra
         private Syncfusion.SfChart.XForms.SfChart RecentChart { get; set; }
         private bool HasInitMapData { get; set; }
 
-        #region Image
+        #region Views
         private Image EngineImage;
         private Image EngineIcoImage;
         private Label EngineText;
@@ -2267,11 +2267,11 @@ namespace TelbeTra
                 }
                 else if (t.Result == "Delete Event")
                 {
-                    var task1 = DisplayAlert("Confirm Deletion?",
+                    var confirm = DisplayAlert("Confirm Deletion?",
                                              "Are you sure you want to delete selected event?",
                                              "Yes", "No");
 
-                    task1.ContinueWith(answer =>
+                    confirm.ContinueWith(answer =>
                     {
                         if (answer.Result)
                         {
