@@ -167,8 +167,8 @@ namespace TelbeTra
 			}
 
 			view.SelectedIndexChanged += (x,e) => {
-				var y = x as Picker;
-				SelectedEventValue = y.Items[y.SelectedIndex];
+				var picker = x as Picker;
+				SelectedEventValue = picker.Items[picker.SelectedIndex];
 			};
 
 			return view;
